@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Newtonsoft.Json;
 using WelleTia.Common;
-using HandyControl.Tools;
 
 
 namespace WelleTia
@@ -14,7 +13,6 @@ namespace WelleTia
     /// </summary>
     public partial class PageButton : Page
     {
-        public Action<Boolean> jump_action;
        
         private void Label_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {

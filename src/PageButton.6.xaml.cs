@@ -297,7 +297,7 @@ namespace WelleTia
             KeySet("打开网址", text_url.Text, "");
         }
 
-        private void list_record_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        internal void list_record_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.AddedItems.Count > 0)
             {

@@ -1,8 +1,4 @@
 using WelleTia.Common;
-using WelleTia.Controls;
-using WelleTia.Device.M800;
-using WelleTia.M800Pro_Driver.WelleTia.ViewModel;
-using HandyControl.Tools;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Windows;

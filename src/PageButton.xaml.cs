@@ -1,6 +1,4 @@
 using WelleTia.Common;
-using WelleTia.DataViewModel;
-using HandyControl.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -676,5 +676,23 @@ namespace WelleTia.Common
 		/// </summary>
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		public delegate void callback_t(Int32 status);
+
+		[DllImport("USBHID.dll", CallingConvention = CallingConvention.Cdecl)]
+		public static extern Int32 set_key_message_callback(Int32 vid, callback_msg callbackFunc);
+
+		/// <summary>
+		/// Registers for the messages the mouse's buttons send to the PC (run a program, open a web
+		/// address, paste preset text). cb must stay referenced while registered.
+		/// </summary>
+		public static int set_msg_cb(callback_msg cb)
+		{
+			return set_key_message_callback(0xbda, cb);
+		}
+
+		/// <summary>
+		/// A 3-byte message from the mouse, for example 06 11 00.
+		/// </summary>
+		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+		public delegate void callback_msg([MarshalAs(UnmanagedType.LPArray, SizeConst = 3)] byte[] msg);
 	}
 }

@@ -1,5 +1,3 @@
-using WelleTia.UI;
-
 namespace WelleTia.Common
 {
 	public static partial class JsonData

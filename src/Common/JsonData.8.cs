@@ -1,4 +1,3 @@
-using WelleTia.View.UserControls;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -137,7 +136,7 @@ namespace WelleTia.Common
         public int dpi_max { get; set; }
     }
     #endregion
-    public class Universal
+    public static class Universal
     {
         //获取语言文本
         public static string LanguageString(string key)
@@ -244,7 +243,7 @@ namespace WelleTia.Common
         /// <summary>
         /// 判断字符串中是否有中文
         /// </summary>
-        public static bool isChinese(string str)
+        public static bool isChinese(this string str)
         {
             bool bo = false;
 

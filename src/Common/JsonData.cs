@@ -1,9 +1,6 @@
-using WelleTia.View;
-using WelleTia.ViewModel;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using static WelleTia.Common.JsonEqComparison;
 
 namespace WelleTia.Common
 {
@@ -14,7 +11,6 @@ namespace WelleTia.Common
         public static bool interchange;
         public static ObservableCollection<PredefinedKey> predefinedKeys;
         public static ObservableCollection<MouseSensity> mouseSensities;
-        public static ObservableCollection<Macro> mouseMacro;
         public static void Init(bool changeConfig=false)
         {
             if (Config.ReadModuleName())
