@@ -1,8 +1,5 @@
 using WelleTia.Common;
-using WelleTia.Windows;
 using HandyControl.Controls;
-using HandyControl.Data;
-using HandyControl.Tools.Extension;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -38,7 +35,13 @@ namespace WelleTia
         /// </summary>
         private bool isSetComplete = true;
 
+        #region 单一实例
+        /// <summary>
+        /// Custom window message that brings this window back to Normal and refreshes the battery.
+        /// Whatever posts it must use the same value.
+        /// </summary>
         public const int WM_PROCESSISRUNNING = 0x0465; //1125
+        #endregion
 
         /// <summary>
         /// These delegates are handed to the native HID layer. The static fields keep them
@@ -82,6 +85,7 @@ namespace WelleTia
             this.SourceInitialized += win_SourceInitialized;
         }
 
+        #region 单一实例
         private void win_SourceInitialized(object sender, EventArgs e)
         {
             (PresentationSource.FromVisual(this) as HwndSource)?.AddHook(WndProc);
@@ -102,15 +106,18 @@ namespace WelleTia
             }
             return IntPtr.Zero;
         }
+        #endregion
 
         /// <summary>
         /// Closing never proceeds: the window is hidden to the tray and the process keeps running.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            #region 窗体关闭的方法
             App.AddTrayIcon();
             this.Hide();
             e.Cancel = true;
+            #endregion
         }
 
         public static void PressKey(System.Windows.Forms.Keys key, Boolean up)
@@ -288,7 +295,8 @@ namespace WelleTia
         /// <summary>
         /// Clears both open flags and probes up to 3 times. A wired mouse counts as open only when
         /// it reports workmode 3. Returns true for an open wired mouse, or for an open receiver
-        /// with a live wireless link.
+        /// with a live wireless link. Each attempt also refreshes Config.isDongleExist and
+        /// Config.sDongleVer.
         /// </summary>
         private Boolean Init_USB()
         {
@@ -301,6 +309,7 @@ namespace WelleTia
                 do
                 {
                     redo -= 1;
+                    Config.isDongleExist = HidDrive.DongleExists(out Config.sDongleVer);
                     var isSuccess = Common.HidDrive.OpenDongle();
                     Config.isOpenDongle = isSuccess;
 
@@ -354,9 +363,11 @@ namespace WelleTia
             return task.Result;
         }
 
+        #region 热插拔回调
         /// <summary>
         /// Hotplug notification from the native layer. It is ignored while HOTPLUG has set disHot.
-        /// An "Adding" message containing "E863" re-registers the wireless callback after 300 ms.
+        /// An "Adding" message containing "E863" re-registers the wireless callback after 300 ms
+        /// and requests the link status, which arrives through WirelessCallBack.
         /// Every message that is not ignored re-probes the device.
         /// </summary>
         public void CallBack(System.Text.StringBuilder data)
@@ -371,8 +382,8 @@ namespace WelleTia
                 if (data.ToString().Contains("E863"))
                 {
                     System.Threading.Thread.Sleep(300);
-                    Common.HidDrive.unset_status_callback();
-                    Common.HidDrive.SetWirelessCallBack(wirelessCallback);
+                    HidDrive.set_wireless_cb(wirelessCallback);
+                    HidDrive.get_status();
                     GC.KeepAlive(wirelessCallback);
                 }
             }
@@ -402,6 +413,7 @@ namespace WelleTia
                 MainViewAfterUSB(false);
             }
         }
+        #endregion
 
         /// <summary>
         /// r only decides whether RATE is posted, and it is posted only when r is true.
@@ -438,6 +450,7 @@ namespace WelleTia
             var handle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             Task.Run(() =>
             {
+                #region 启动自动隐藏到右下角托盘
                 // 如果是開機啓動，則直接最小化到托盤
                 if (App.toTray)
                 {
@@ -448,12 +461,14 @@ namespace WelleTia
                     {
                         var evt = new System.ComponentModel.CancelEventArgs();
                         Window_Closing(this, evt);
+                        this.WindowState = WindowState.Normal;
                     });
-                     this.WindowState = WindowState.Normal;
                     App.toTray = false;
                 }
+                #endregion
             });
 
+            #region 消息处理
             CZNotification.Add("BATTERY", delegate (object obj)
             {
                 // A battery refresh is skipped unless a wired mouse is open or the receiver has a
@@ -466,6 +481,8 @@ namespace WelleTia
             });
             CZNotification.Add("ENABLE", delegate (dynamic obj)
             {
+                // The "ENABLE" notification carries a bool. It is marshalled to the UI thread
+                // because posts may come from worker threads.
                 this.Dispatcher.Invoke(() =>
                 {
                     this.list_box.IsEnabled = obj;
@@ -473,11 +490,13 @@ namespace WelleTia
                     this.Btn_Default.IsEnabled = obj;
                 });
             });
+            //热插拔回调屏蔽消息处理
             // While disHot is true, hotplug and wireless callbacks return immediately.
             CZNotification.Add("HOTPLUG", delegate (dynamic obj)
             {
                 disHot = obj;
             });
+            #endregion 消息处理
             Task.Run(async () =>
             {
                 // Menu data must be loaded before binding. Selecting menuInfos[0] requires at
@@ -491,17 +510,21 @@ namespace WelleTia
 
                 // Init_USB reads isWirelessConnect, which WirelessCallBack sets. The callbacks are
                 // therefore registered before the first probe.
+                #region 热插拔+无线
                 callback = new Common.HidDrive.HotplugCallback(CallBack);
                 callbackMsg = new Common.HidDrive.callback_msg(callback_Msg);
-                Common.HidDrive.SetCallBack(callback, callbackMsg);
+                HidDrive.set_hotplug_cb(0x0BDA, callback);
+                Common.HidDrive.set_msg_cb(callbackMsg);
                 // GC.KeepAlive only guarantees reachability up to this call. After this point, the
                 // static fields are what keep the callbacks alive.
                 GC.KeepAlive(callback);
                 GC.KeepAlive(callbackMsg);
 
                 wirelessCallback = new Common.HidDrive.callback_t(WirelessCallBack);
-                Common.HidDrive.SetWirelessCallBack(wirelessCallback);
+                HidDrive.set_wireless_cb(wirelessCallback);
                 GC.KeepAlive(wirelessCallback);
+                HidDrive.get_status();
+                #endregion
 
                 Init_USB();
 
@@ -515,7 +538,31 @@ namespace WelleTia
                     {
                         this.Img_Connect.Source = new BitmapImage(new Uri("pack://application:,,,/Image/connect_usb.png"));
                     }
+                    // The version prompt waits for the probe, which sets sDongleVer.
+                    if (Config.isOpenDongle)
+                    {
+                        // This is a plain string comparison, not a numeric version comparison. An empty
+                        // version never triggers the prompt, because of the Length check.
+                        var ver = "1.1.0.6";
+                        var N = ver.CompareTo(Config.sDongleVer);
+                        if (N > 0 && Config.sDongleVer.Length != 0)
+                        {
+                            //升级
+                            MessageBoxDemo.Components.MessageBoxHelper.Ask((string)Application.Current.Resources["about_dongle_fw_upgrade_force"],
+                            Common.Universal.LanguageString("tips"), callback =>
+                            {
+                                if (callback == MessageBoxResult.OK)
+                                {
+                                    // Index 4 is the About entry, the same slot ShowMainViewEnable maps
+                                    // "About" to.
+                                    this.list_box.SelectedIndex = 4;
+                                }
+                            }, MessageBoxDemo.Components.MessageBoxWindow.ButtonType.OKCancel);
+                        }
+                    }
                 });
+                // The unavailable view is shown only when neither the mouse is open nor the
+                // receiver is open with a live wireless link.
                 if (!Config.isOpenMouse && (!Config.isOpenDongle || !Config.isWirelessConnect))
                 {
                     ShowMainViewUnable();
@@ -526,24 +573,6 @@ namespace WelleTia
                 }
               
             });
-            if (Config.isOpenDongle)
-            {
-                var ver = "1.1.0.6";
-                var N = ver.CompareTo(Config.sDongleVer);
-                if (N > 0 && Config.sDongleVer.Length != 0)
-                {
-                    //升级
-                    MessageBoxDemo.Components.MessageBoxHelper.Ask((string)Application.Current.Resources["about_dongle_fw_upgrade_force"],
-                    Common.Universal.LanguageString("tips"), callback =>
-                    {
-                        if (callback == MessageBoxResult.OK)
-                        {
-                            this.list_box.SelectedIndex = 4;
-                        }
-                    }, MessageBoxDemo.Components.MessageBoxWindow.ButtonType.OKCancel);
-                }
-            }
-          
         }
 
         /// <summary>
@@ -561,6 +590,8 @@ namespace WelleTia
                 this.Btn_OK.Visibility = Visibility.Hidden;
                 this.Btn_Default.Visibility = Visibility.Hidden;
                 this.list_box.IsEnabled = false;
+                // UnselectAll raises SelectionChanged with no added items, so LastSelectTitle
+                // survives. ShowMainViewEnable can then return to the same page.
                 this.list_box.UnselectAll();
                 this.image_background.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Image/background.png"));
                 this.Navigation.Navigate(PageUnable.instance);
@@ -577,6 +608,8 @@ namespace WelleTia
                 this.Btn_OK.Visibility = Visibility.Visible;
                 this.Btn_Default.Visibility = Visibility.Visible;
                 this.list_box.IsEnabled = true;
+                // The list is rebound before restoring the selection, so SelectedItem refers to an
+                // item in the bound collection.
                 this.list_box.DataContext = Common.JsonData.menuInfos;
 
                 // Restores the last page by title in either language. Indices must follow the
@@ -595,20 +628,18 @@ namespace WelleTia
                     case "Macro":
                         this.list_box.SelectedItem = Common.JsonData.menuInfos[2];
                         break;
-                    case "预设文本":
-                    case "Preset Text":
-                        this.list_box.SelectedItem = Common.JsonData.menuInfos[3];
-                        break;
                     case "配置文本":
                     case "Profile":
-                        this.list_box.SelectedItem = Common.JsonData.menuInfos[4];
+                        this.list_box.SelectedItem = Common.JsonData.menuInfos[3];
                         break;
                     case "关于":
                     case "About":
-                        this.list_box.SelectedItem = Common.JsonData.menuInfos[5];
+                        this.list_box.SelectedItem = Common.JsonData.menuInfos[4];
                         break;
                 }
 
+                // Tells PageAbout whether the receiver is there after each successful probe.
+                CZNotification.Post("DONGLE", HidDrive.DongleExists(out Config.sDongleVer));
             });
             RefreshBattery();
         }
@@ -630,6 +661,8 @@ namespace WelleTia
         /// </summary>
         private void list_box_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // An empty AddedItems comes from an unselect. Nothing changes then and the last title
+            // is kept.
             if (e.AddedItems.Count > 0)
             {
                 Common.MenuInfo item = (Common.MenuInfo)e.AddedItems[0];
@@ -645,9 +678,11 @@ namespace WelleTia
                         // The page instances are shared, so each action is wired only once.
                         if (PageButton.instance.jump_action == null)
                         {
-                            PageButton.instance.jump_action = new Action<bool, bool>(jump);
+                            PageButton.instance.jump_action = new Action<bool>(jump);
                         }
                         break;
+                    // This title has only a Chinese case, and it leaves the background and the
+                    // button canvas as they were.
                     case "灯效":
                         this.Navigation.Navigate(PageLighting.instance);
                         break;
@@ -670,16 +705,6 @@ namespace WelleTia
                         if (PageMacro.instance.tip_action == null)
                         {
                             PageMacro.instance.tip_action = new Action<bool>(tips);
-                        }
-                        this.canvas_button.Visibility = Visibility.Hidden;
-                        break;
-                    case "预设文本":
-                    case "Preset Text":
-                        this.image_background.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Image/background_mouse4.png"));
-                        this.Navigation.Navigate(PagePresetText.instance);
-                        if (PagePresetText.instance.tip_action == null)
-                        {
-                            PagePresetText.instance.tip_action = new Action<bool>(tips);
                         }
                         this.canvas_button.Visibility = Visibility.Hidden;
                         break;
@@ -716,20 +741,12 @@ namespace WelleTia
         }
 
         /// <summary>
-        /// True selects index 2 (Macro) and false selects index 3 (Preset Text), matching the order
-        /// of menuInfos.
+        /// Selects index 2 (Macro), matching the order of menuInfos.
         /// </summary>
-        private void jump(bool b, bool macro)
+        private void jump(bool b)
         {
             Application.Current.Dispatcher.Invoke(() => {
-                if (macro)
-                {
-                    this.list_box.SelectedIndex = 2;
-                }
-                else
-                {
-                    this.list_box.SelectedIndex = 3;
-                }
+                this.list_box.SelectedIndex = 2;
             });
         }
 
@@ -748,6 +765,7 @@ namespace WelleTia
                 {
                     Task.Run(() =>
                     {
+                        string sRet = "";
                         this.Dispatcher.Invoke(() => {
                             SetButtonEnable(false);
 
@@ -760,22 +778,22 @@ namespace WelleTia
                             startTime = DateTime.Now;
                             timerout.Start();
                         });
-                        // Only the Button and Performance pages write to the device. The
-                        // completion message is shown for every page.
+                        // Only the Button and Performance pages write to the device. They return
+                        // the items that failed, so an empty result shows the completion message.
                         switch (LastSelectTitle)
                         {
                             case "按键":
                             case "Button":
-                                var Mouse = Common.JsonData.Set_MouseButton();
+                                sRet = JsonData.Set_MouseButton();
                                 break;
                             case "性能":
                             case "Performance":
-                                var Mouse_Per = Common.JsonData.Set_Performance();
+                                sRet = JsonData.Set_Performance();
                                 break;
                         }
                         this.Dispatcher.Invoke(() => {
                             SetButtonEnable(true);
-                            MessageBoxDemo.Components.MessageBoxHelper.Info(Common.Universal.LanguageString("tips_setting_complete"), 
+                            MessageBoxDemo.Components.MessageBoxHelper.Info(Common.Universal.LanguageString(sRet.Length == 0 ? "tips_setting_complete" : "tips_setting_failed"),
                             Common.Universal.LanguageString("tips"), _ =>
                             {
                             });
@@ -795,7 +813,7 @@ namespace WelleTia
                 {
                     case "按键":
                     case "Button":
-                        Common.JsonData.Default_MouseButton();
+                        Common.JsonData.Default_MouseSensity();
                         break;
                     case "性能":
                     case "Performance":
@@ -922,10 +940,13 @@ namespace WelleTia
         /// </summary>
         private void Button_Language_Click(object sender, RoutedEventArgs e)
         {
+            #region zh-cn.xaml中的控件名称与en-us.xaml的控件名称相同 但是Source却不同
+            //收集所有语言资源字典
             IEnumerable<ResourceDictionary> dictionaryList =
                     from d in Application.Current.Resources.MergedDictionaries
                     where d.Source.ToString().Contains("en-us") || d.Source.ToString().Contains("zh-cn")
                     select d;
+            //然后，通过requestedCulture得到了要使用的语言：
             string requestedCulture;
             if (sLastLan == "en-us")
             {
@@ -940,6 +961,7 @@ namespace WelleTia
                 requestedCulture = "pack://application:,,,/M800Pro Driver;component/Languages/" + sLastLan + ".xaml";
             }
 
+            //找到Source与requestedCulture相等的资源字典，移除后重新加入使其生效
             // The lookup compares OriginalString exactly, so the pack URI must match the assembly
             // name and Languages folder as registered.
             ResourceDictionary resourceDictionary =
@@ -948,6 +970,7 @@ namespace WelleTia
             // keys win resource lookups.
             Application.Current.Resources.MergedDictionaries.Remove(resourceDictionary);
             Application.Current.Resources.MergedDictionaries.Add(resourceDictionary);
+            #endregion
         }
 
 

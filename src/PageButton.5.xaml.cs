@@ -148,9 +148,9 @@ namespace WelleTia {
             // update.
             if (openfile.ShowDialog() == true) {
                 text_exe.Text = openfile.FileName;
-                // The choice is stored as soon as a file is picked, with the web address left
-                // empty.
-                KeySet("运行程序", openfile.FileName, "");
+                // The choice is stored as soon as a file is picked: code 061N00 (N the button's tag)
+                // makes the mouse report the button, and MainWindow runs the path kept as message.
+                KeySet("运行程序", "061" + key_value.Tag + "00", "", openfile.FileName);
             }
         }
     }

@@ -292,9 +292,9 @@ namespace WelleTia
         #endregion
 
         #region 网址、录制、列表选项切换
-        private void text_url_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void text_url_TextChanged(object sender, TextChangedEventArgs e)
         {
-            KeySet("打开网址", text_url.Text, "");
+            KeySet("打开网址", "063" + key_value.Tag + "00", "", text_url.Text);
         }
 
         internal void list_record_SelectionChanged(object sender, SelectionChangedEventArgs e)

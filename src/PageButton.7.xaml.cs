@@ -19,6 +19,10 @@ namespace WelleTia
             if ((bool)e.NewValue == true)
             {
                 // An empty macro_id means no macro is assigned.
+                if (Config.Configs.Param.left.macro_id != "")
+                {
+                    Button_Macro[0] = true;
+                }
                 if (Config.Configs.Param.right.macro_id != "")
                 {
                     Button_Macro[1] = true;
@@ -27,7 +31,7 @@ namespace WelleTia
                 {
                     Button_Macro[2] = true;
                 }
-                // key_5 maps to index 5 and key_4 to 6; indices 0, 3 and 4 are not set here.
+                // key_5 maps to index 5 and key_4 to 6; indices 3 and 4 have no button.
                 if (Config.Configs.Param.key_5.macro_id != "")
                 {
                     Button_Macro[5] = true;

@@ -12,9 +12,10 @@ namespace WelleTia
     public partial class PageButton : Page
     {
         /// <summary>
-        /// Stores the chosen function on the button selected by key_value's tag.
+        /// Stores the chosen function on the button selected by key_value's tag. message is the
+        /// program or web address MainWindow.callback_Msg opens for codes 061N00 and 063N00.
         /// </summary>
-        private void KeySet(string name, string code, string macroId = "")
+        private void KeySet(string name, string code, string macroId = "", string message = "")
         {
             // With no button selected, nothing is stored and no macro flag changes.
             if (key_value.Tag == null)
@@ -30,31 +31,37 @@ namespace WelleTia
                     Common.Config.Configs.Param.left.title = name;
                     Common.Config.Configs.Param.left.code = code;
                     Common.Config.Configs.Param.left.macro_id = macroId;
+                    Common.Config.Configs.Param.left.message = message;
                     break;
                 case "2": 
                     Common.Config.Configs.Param.right.title = name;
                     Common.Config.Configs.Param.right.code = code;
                     Common.Config.Configs.Param.right.macro_id = macroId;
+                    Common.Config.Configs.Param.right.message = message;
                     break;
                 case "3": 
                     Common.Config.Configs.Param.wheel_click.title = name;
                     Common.Config.Configs.Param.wheel_click.code = code;
                     Common.Config.Configs.Param.wheel_click.macro_id = macroId;
+                    Common.Config.Configs.Param.wheel_click.message = message;
                     break;
                 case "6": 
                     Common.Config.Configs.Param.key_5.title = name;
                     Common.Config.Configs.Param.key_5.code = code;
                     Common.Config.Configs.Param.key_5.macro_id = macroId;
+                    Common.Config.Configs.Param.key_5.message = message;
                     break;
                 case "7": 
                     Common.Config.Configs.Param.key_4.title = name;
                     Common.Config.Configs.Param.key_4.code = code;
                     Common.Config.Configs.Param.key_4.macro_id = macroId;
+                    Common.Config.Configs.Param.key_4.message = message;
                     break;
                 case "8": 
                     Common.Config.Configs.Param.dpi_key.title = name;
                     Common.Config.Configs.Param.dpi_key.code = code;
                     Common.Config.Configs.Param.dpi_key.macro_id = macroId;
+                    Common.Config.Configs.Param.dpi_key.message = message;
                     break;
                 default:
                     break;

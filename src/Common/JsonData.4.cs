@@ -164,7 +164,7 @@ namespace WelleTia.Common
                             int num5 = HidDrive.setkeymap_mus(i + 1, Convert.ToInt32(code, 16), bytes);
                             if (num5 < 0)
                             {
-                                list.Add(Config.Configs.Param[key].title);
+                                list.Add(Config.Configs.Param[key].title.ToString());
                             }
                             Console.WriteLine(string.Format("key_set: {0}", num5));
                             await Task.Delay(Config.intervalSetDevice);

@@ -15,11 +15,11 @@ namespace WelleTia.Common
             // A new collection replaces the old one, so anything still holding the previous
             // instance does not see the reloaded macros.
             JsonData.mouseMacro = new ObservableCollection<Macro>();
-            // With no stored Param, mouseMacro stays empty rather than null.
-            bool flag = (string)Config.Configs.mousemacro.Param != null;
+            // With no stored mousemacro, mouseMacro stays empty rather than null.
+            bool flag = (string)Config.Configs.Param.mousemacro != null;
             if (flag)
             {
-                ObservableCollection<Dictionary<string, object>> observableCollection = JsonConvert.DeserializeObject<ObservableCollection<Dictionary<string, object>>>(Config.Configs.mousemacro.Param.ToString());
+                ObservableCollection<Dictionary<string, object>> observableCollection = JsonConvert.DeserializeObject<ObservableCollection<Dictionary<string, object>>>(Config.Configs.Param.mousemacro.ToString());
                 for (int i = 0; i < observableCollection.Count; i++)
                 {
                     Macro macro = JsonData.GetObject<Macro>(observableCollection[i]);

@@ -456,11 +456,12 @@ namespace windows_daltazo_cfu
             return UpdateDevice(hDevice, state);
         }
 
+        DfuApi.UpdateStatusCallback statusCallback;//held while the library keeps it, or a collection mid-update takes it
         private int UpdateDevice(IntPtr hDevice, int state)
         {
             // Registration comes before RTKCFUStartUpdate so progress from the start of the update
             // reaches Callback.
-            int r = DfuApi.RTKCFURegisterUpdateStatusCallback(hDevice, Callback);
+            int r = DfuApi.RTKCFURegisterUpdateStatusCallback(hDevice, statusCallback = Callback);
             if (r != 0)
             {
                 infoCallback(state, "Register update status callback fail, rst = " + r);
