@@ -121,7 +121,7 @@ namespace WelleTia
                 if (r.StartsWith("10"))
                 {
                     this.text_custom.Text = "";
-                    this.Tab_Default.SelectedIndex = 1;
+                    this.Tab_Default.SelectedIndex = 2;
                     this.combo_Macros.SelectedItem = l;
                 }
                 else
