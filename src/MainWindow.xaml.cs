@@ -455,13 +455,12 @@ namespace WelleTia
                 if (App.toTray)
                 {
                     // Reuses the closing handler to add the tray icon and hide the window.
-                    // WindowState is then reset to Normal, so a later restore shows the full
-                    // window.
+                    // The hidden window stays Minimized; WndProc's Show and reset to Normal
+                    // restore it.
                     this.Dispatcher.Invoke(() =>
                     {
                         var evt = new System.ComponentModel.CancelEventArgs();
                         Window_Closing(this, evt);
-                        this.WindowState = WindowState.Normal;
                     });
                     App.toTray = false;
                 }
