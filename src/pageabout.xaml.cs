@@ -38,6 +38,8 @@ namespace WelleTia
             Lbl_Version.Content = "v1.0 bulid 0073";
             fwFilePath = FindFilePath();
             dongleFilePath = FindFilePath(false);
+            rtkCfu.InfoCallback = InfoCallback;
+            rtkCfu.ProgressCallback = ProgressCallback;
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
@@ -225,10 +227,9 @@ namespace WelleTia
             updateIndex = 0;
             Progress_FW.Value = 0;
 
-            // Callbacks are set before the background task starts, so no early report is missed.
-            // They arrive off the UI thread, which is why each one goes through the Dispatcher.
-            rtkCfu.InfoCallback = InfoCallback;
-            rtkCfu.ProgressCallback = ProgressCallback;
+            // Callbacks are set in the constructor, before either check or this task can report.
+            // The task's reports arrive off the UI thread, which is why each one goes through the
+            // Dispatcher.
 
             if (isMouse)
             {
