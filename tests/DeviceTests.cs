@@ -220,6 +220,7 @@ namespace M800ProDriver.Tests
         [InlineData(Keys.A, true, false, false, false, "008400")]
         [InlineData(Keys.A, true, true, false, false, "050184")]
         [InlineData(Keys.LButton, false, false, false, false, "")]
+        [InlineData(Keys.Oemtilde, false, false, false, false, "003500")]
         public void GetHidCodeCombinesModifiersAndPress(Keys key, bool press, bool lControl, bool lShift, bool rWin, string code)
         {
             Assert.Equal(code, HidDrive.GetHidCode((int)key, press, lControl, lShift, false, false, false, false, false, rWin));

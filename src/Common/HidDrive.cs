@@ -421,7 +421,7 @@ namespace WelleTia.Common
 			{Keys.OemOpenBrackets,"002F00"},
 			{Keys.OemCloseBrackets,"003000"},
 			{Keys.OemPipe,"003100"},
-			{Keys.Oemtilde,"003200"},
+			{Keys.Oemtilde,"003500"},
 			{Keys.OemSemicolon,"003300"},
 			{Keys.OemQuotes,"003400"},
 			{Keys.Oemcomma,"003600"},
