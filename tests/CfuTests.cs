@@ -30,14 +30,14 @@ namespace M800ProDriver.Tests
 
         /// <summary>
         /// Bank0 and bank1 offer and payload files named after the package's type; without
-        /// payload762 the 8762 set has offers only.
+        /// payload762 the 8762 set has offers only; with only763 there is no 8762 set.
         /// </summary>
-        static string Package(string name, bool payload762 = true)
+        static string Package(string name, bool payload762 = true, bool only763 = false)
         {
             string dir = Path.Combine(Path.GetTempPath(), "cfu-packages", Path.GetFileNameWithoutExtension(name));
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
             string type = name.Contains("DONGLE") ? "DONGLE" : "MOUSE";
-            foreach (string set in new[] { "8762_v1.0.0.5", "8763_v2.0.0.3" })
+            foreach (string set in only763 ? new[] { "8763_v2.0.0.3" } : new[] { "8762_v1.0.0.5", "8763_v2.0.0.3" })
             {
                 string folder = Directory.CreateDirectory(Path.Combine(dir, "files", "fw", set)).FullName;
                 foreach (string bank in new[] { "bank0", "bank1" })
@@ -78,6 +78,7 @@ namespace M800ProDriver.Tests
         [Theory]
         [InlineData("fw_MOUSE_3.zip", "1.0.0.4", true, "1.0.0.5")]
         [InlineData("fw_MOUSE_3.zip", "1.0.0.5", false, "1.0.0.5")]
+        [InlineData("fw_MOUSE_3.zip", "1.0.0.10", false, "1.0.0.5")]
         [InlineData("fw_DONGLE_3.zip", "2.0.0.2", true, "2.0.0.3")]
         [InlineData("fw_DONGLE_3.zip", "2.0.0.3", false, "2.0.0.3")]
         public void CheckUpdateComparesThePackageWithTheDevice(string name, string devVer, bool newer, string fileVer)
@@ -89,6 +90,35 @@ namespace M800ProDriver.Tests
             Assert.Equal(newer, b);
             Assert.Equal(fileVer, ver);
             Assert.False(Directory.Exists(UnzipFolder(zip)));
+        }
+
+        [Fact]
+        public void MouseCheckOfAPackageWithoutAn8762SetOffersNoUpdate()
+        {
+            string ver;
+            Assert.False(cfu.CheckMouseUpdate(Package("fw_MOUSE_3.zip", only763: true), "1.0.0.4", out ver));
+        }
+
+        /// <summary>
+        /// The 8762 part flashes, then the 8763 part fails: its payloads are gone after unzipping.
+        /// </summary>
+        [Theory]
+        [InlineData(nameof(RtkCfu.UpdateMouseAllDevice), "fw_MOUSE_3.zip")]
+        [InlineData(nameof(RtkCfu.UpdateDongleAllDevice), "fw_DONGLE_3.zip")]
+        public void SecondPartFailingAfterTheFirstIsReported(string method, string name)
+        {
+            string zip = Package(name);
+            cfu.InfoCallback = (s, m) =>
+            {
+                steps.Add((s, m));
+                if (s == RtkCfu.STATE_2_GET_DEVICE_INFO && m == "set device constraint")
+                    foreach (string file in Directory.GetFiles(UnzipFolder(zip), "*payload.bin", SearchOption.AllDirectories))
+                        File.Delete(file);
+            };
+            typeof(RtkCfu).GetMethod(method).Invoke(cfu, new object[] { zip });
+
+            Assert.Contains((1, 100), progress);
+            Assert.Equal((RtkCfu.STATE_DONE_1S_2F, "8763 update error"), steps.Last());
         }
 
         [Fact]

@@ -156,7 +156,7 @@ namespace windows_daltazo_cfu
             }
 
             fieleVer = file762Ver;
-            bool b1 = file762Ver.CompareTo(devVer) > 0;
+            bool b1 = IsNewer(file762Ver, devVer);
 
             if (unzipFolder != null)
             {
@@ -187,13 +187,24 @@ namespace windows_daltazo_cfu
                 return false;
             }
             fieleVer = file763Ver;
-            bool b1 = fieleVer.CompareTo(devVer) > 0;
+            bool b1 = IsNewer(fieleVer, devVer);
 
             if (unzipFolder != null)
             {
                 ClearFolderForCfu(unzipFolder);
             }
             return b1;
+        }
+
+        /// <summary>
+        /// Compares dotted versions part by part as numbers, so 1.0.10 is above 1.0.9. A package
+        /// without the part has no version and is never newer.
+        /// </summary>
+        private static bool IsNewer(string fileVer, string devVer)
+        {
+            Version f, d;
+            if (Version.TryParse(fileVer, out f) && Version.TryParse(devVer, out d)) return f > d;
+            return fileVer != null && fileVer.CompareTo(devVer) > 0;
         }
 
         public void UpdateMouseAllDevice(string zipPath)
@@ -219,7 +230,7 @@ namespace windows_daltazo_cfu
                 r = Update763(zipPath);
                 if (r != 0)
                 {
-                    infoCallback(STATE_DONE_1F_2S, "8763 update error");
+                    infoCallback(STATE_DONE_1S_2F, "8763 update error");
                 }
                 else
                 {
@@ -258,7 +269,7 @@ namespace windows_daltazo_cfu
 
                 if (r != 0)
                 {
-                    infoCallback(STATE_DONE_1F_2S, "8763 update error");
+                    infoCallback(STATE_DONE_1S_2F, "8763 update error");
                    
                 }
                 else
@@ -360,6 +371,7 @@ namespace windows_daltazo_cfu
 
                 if (r != 0) {
                     infoCallback(STATE_DONE_F, GetUnzipFileErrorMsg(r));
+                    DfuApi.RTKCFUDeInit();
                     return part | 0x300 | r;
                 }
                 
@@ -381,6 +393,7 @@ namespace windows_daltazo_cfu
                 if (result != 0)
                 {
                     infoCallback(STATE_DONE_F, GetAddImageErrMsg(result));
+                    DfuApi.RTKCFUDeInit();
                     return part | 0x400 | result;
                 }
 
@@ -395,6 +408,7 @@ namespace windows_daltazo_cfu
             } else
             {
                 infoCallback(STATE_1_DONE, "this part null,skip  cfu");
+                DfuApi.RTKCFUDeInit();
                 // A part with no images reports add-image stage code 4.
                 return part | 0x400 | 4;
             }
@@ -616,8 +630,8 @@ namespace windows_daltazo_cfu
 
             string[] folders = Directory.GetDirectories(folder);
             // The package must hold one top-level folder whose subfolders carry the parts. Only
-            // the first top-level directory is examined.
-            string[] fileFolders = Directory.GetDirectories(folders[0]);
+            // the first top-level directory is examined; without one the package gives 4.
+            string[] fileFolders = folders.Length == 0 ? null : Directory.GetDirectories(folders[0]);
              
             if (fileFolders == null) {
                 return 4;
@@ -786,7 +800,8 @@ namespace windows_daltazo_cfu
             }
             infoCallback(state, "set config and init cfu");
             // The order matters: the device config is set, then the library is initialised, then
-            // the update config is applied. Close's DeInit pairs with this Init.
+            // the update config is applied. Close's DeInit, or UpdateSingleDevice's when it stops
+            // before the endpoint opens, pairs with this Init.
             DfuApi.RTKCFUSetDeviceConfig(hidDevConfig, is762);
 
 
@@ -860,7 +875,7 @@ namespace windows_daltazo_cfu
                 if (r != 0)
                 {
                     infoCallback(STATE_ADD_IMG, "add img err= " + r);
-                    return 3;
+                    return 4;
                 }
             }
             r = DfuApi.RTKCFUAddImageStop();
