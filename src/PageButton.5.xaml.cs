@@ -27,7 +27,7 @@ namespace WelleTia {
         }
 
         void Button_FocusableChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e) {
-            if (e.NewValue == null) {
+            if (!(bool)e.NewValue) {
                 Button_MouseLeave(button_select, null);
                 button_select = null;
             }
@@ -40,6 +40,7 @@ namespace WelleTia {
         void Page_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             if (button_select != null)
                 ChangeButtonSelect(button_select, false);
+            button_select = null;
             // A click anywhere else on the page closes the tab view and clears the chosen key.
             tabview.Visibility = System.Windows.Visibility.Collapsed;
             selKey = System.Windows.Input.Key.None;

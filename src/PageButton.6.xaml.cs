@@ -288,6 +288,8 @@ namespace WelleTia
                         break;
                 }
             }
+            // As Checkbox_Click does, so Checkbox_SystemKey_Checked refuses a fourth modifier.
+            checkedCount = listSystemKey.Count;
         }
         #endregion
 

@@ -391,6 +391,7 @@ namespace WelleTia {
                 InitUI();
             } catch (Exception ex) {
                 Console.WriteLine(ex.Message);
+                MessageBoxHelper.Info(ex.Message, Universal.LanguageString("tips"), callback => { }, MessageBoxDemo.Components.MessageBoxWindow.ButtonType.OK);
             }
         }
         void InitUI() {
@@ -478,14 +479,14 @@ namespace WelleTia {
                 for (int i = 0; i < selMacro.MacroInfos.Length; i++) {
                     string line = selMacro.MacroInfos[i];
                     string[] paras = line.Split(' ');
-                    // A line with fewer than six fields stops loading here. list_info stays
-                    // unbound and the radio buttons keep their previous state.
-                    if (paras.Length < 6) {
+                    // A line with fewer than six fields, or a non-numeric id, stops loading here.
+                    // list_info stays unbound and the radio buttons keep their previous state.
+                    long id;
+                    if (paras.Length < 6 || !long.TryParse(paras[0], out id)) {
                         return;
                     }
                     MacroInfo info = new MacroInfo();
-                    // Throws on a non-numeric id.
-                    info.id = long.Parse(paras[0]);
+                    info.id = id;
                     info.interval = paras[1];
                     info.interval_orginal = paras[1];
                     info.device = paras[2];

@@ -351,11 +351,11 @@ namespace WelleTia
             {
                 if (callback == MessageBoxResult.OK)
                 {
-                    // The executable is resolved against the current working directory, not the
-                    // application base directory used for the packages.
+                    // The executable is resolved against the application base directory, as the
+                    // packages are, not the current working directory.
                     if (details.Contains("重启") || details.ToLower().Contains("restart"))
                     {
-                        var directory = Directory.GetCurrentDirectory();
+                        var directory = AppDomain.CurrentDomain.BaseDirectory;
                         System.Diagnostics.Process.Start(directory + "\\M800Pro Driver.exe"); // 重启程序
                         System.Windows.Application.Current.Shutdown(); // 关闭当前程序
                     }
@@ -364,6 +364,7 @@ namespace WelleTia
                         // Undoes ShowUpdateUI after a failed or skipped update. It unlocks the
                         // other pages and posts HOTPLUG false.
                         Btn_FwUpgrade.IsEnabled = true;
+                        Btn_DongleUpgrade.IsEnabled = Common.Config.isDongleExist;
                         Progress_FW.Visibility = Visibility.Hidden;
                         Lbl_Tips.Visibility = Visibility.Hidden;
 
