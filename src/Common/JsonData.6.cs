@@ -73,7 +73,7 @@ namespace WelleTia.Common
                 MouseSensity sensity;
                 // Only the last stored level is rebuilt. Its lv and title come from its position
                 // and the current language, and only value and color are kept. Every earlier level
-                // keeps its stored lv and title.
+                // keeps its stored lv and gets its title in the current language.
                 if (i >= temp.Count - 1)
                 {
                     sensity = new MouseSensity();
@@ -94,6 +94,7 @@ namespace WelleTia.Common
                 else
                 {
                     sensity = temp[i].GetObject<MouseSensity>();
+                    sensity.title = (Config.isEnglish ? "Level" : "等级") + sensity.lv;
                     sensity.color = current.color;
                 }
                 mouseSensities.Add(sensity);
