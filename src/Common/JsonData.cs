@@ -59,14 +59,14 @@ namespace WelleTia.Common
                     mb_Op_oK = HidDrive.OpenMouse();
                     Config.isOpenMouse = mb_Op_oK;
                     await Task.Delay(1000);
-                } while (!Config.isOpenMouse && redo > 0);
+                } while (!Config.isOpenMouse && !Config.isOpenDongle && redo > 0);
                 // The connection counts as usable if the mouse opened directly, or if the dongle
                 // opened and the wireless link is up.
                 return Config.isOpenMouse || (Config.isOpenDongle&&Config.isWirelessConnect);
             });
 
-            // Blocks the caller until the retry loop ends: up to three attempts with a one-second
-            // delay after each, so about three seconds in the worst case.
+            // Blocks the caller until the mouse or the dongle opens: up to three attempts with a
+            // one-second delay after each, so about three seconds in the worst case.
             return t.Result;
         }
         unsafe private static void GetDeviceRate()
