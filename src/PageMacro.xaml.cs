@@ -300,8 +300,8 @@ namespace WelleTia {
             open_config.Multiselect = true;
             open_config.Title = Universal.LanguageString("macro_select_file");
             open_config.Filter = "macro files (*.macro)|*.macro";
-            if (open_config.ShowDialog() == true) {
-                string Lines = System.IO.File.ReadAllText(open_config.FileName);
+            if (open_config.ShowDialog() == true) foreach (string fileName in open_config.FileNames) {
+                string Lines = System.IO.File.ReadAllText(fileName);
                 if (!string.IsNullOrEmpty(Lines)) {
                     string[] stringSeparators = { "↖" };
                     // The first part is the title, and the rest are copied as stored lines. They
@@ -324,7 +324,8 @@ namespace WelleTia {
                             }
                         }
                         Macro macro = new Macro();
-                        macro.id = DateTime.Now.Ticks.ToString();
+                        // The count keeps ids apart when several files are read within one tick.
+                        macro.id = (DateTime.Now.Ticks + JsonData.mouseMacro.Count).ToString();
                         macro.title = title;
                         macro.MacroInfos = new string[texts.Length - 1];
                         Array.Copy(texts, 1, macro.MacroInfos, 0, macro.MacroInfos.Length);
