@@ -52,26 +52,26 @@ namespace WelleTia.Common
                             (Config.Configs.Param.right.title.ToString() == "鼠标左键" || Config.Configs.Param.right.title.ToString() == "Left"))
                         {
                             await Task.Delay(Config.intervalSetDevice);
-                            int num = HidDrive.setkeymap_mus(1, Convert.ToInt32("ffffff", 16), bytes);
-                            if (num < 0)
+                            int result = HidDrive.setkeymap_mus(1, Convert.ToInt32("ffffff", 16), bytes);
+                            if (result < 0)
                             {
                                 list.Add("鼠标左键");
                             }
-                            Console.WriteLine(string.Format("key_set: {0} {1}", num, "ffffff"));
+                            Console.WriteLine(string.Format("key_set: {0} {1}", result, "ffffff"));
                             await Task.Delay(Config.intervalSetDevice);
-                            num = HidDrive.setkeymap_mus(2, Convert.ToInt32("ffffff", 16), bytes);
-                            if (num < 0)
+                            result = HidDrive.setkeymap_mus(2, Convert.ToInt32("ffffff", 16), bytes);
+                            if (result < 0)
                             {
                                 list.Add("鼠标右键");
                             }
-                            Console.WriteLine(string.Format("key_set: {0} {1}", num, "ffffff"));
+                            Console.WriteLine(string.Format("key_set: {0} {1}", result, "ffffff"));
                             await Task.Delay(Config.intervalSetDevice);
-                            num = HidDrive.set_switching_hands_mus(1, bytes);
-                            if (num < 0)
+                            result = HidDrive.set_switching_hands_mus(1, bytes);
+                            if (result < 0)
                             {
                                 list.Add("左右键交换");
                             }
-                            Console.WriteLine(string.Format("set_switching_hands_mus: {0}", num));
+                            Console.WriteLine(string.Format("set_switching_hands_mus: {0}", result));
                             isdefault = true;
                         }
                     }
@@ -79,26 +79,26 @@ namespace WelleTia.Common
                         (Config.Configs.Param.right.title.ToString() == "鼠标右键" || Config.Configs.Param.right.title.ToString() == "Right"))
                     {
                         await Task.Delay(Config.intervalSetDevice);
-                        int num3 = HidDrive.setkeymap_mus(1, Convert.ToInt32("ffffff", 16), bytes);
-                        if (num3 < 0)
+                        int result = HidDrive.setkeymap_mus(1, Convert.ToInt32("ffffff", 16), bytes);
+                        if (result < 0)
                         {
                             list.Add("鼠标左键");
                         }
-                        Console.WriteLine(string.Format("key_set: {0} {1}", num3, "ffffff"));
+                        Console.WriteLine(string.Format("key_set: {0} {1}", result, "ffffff"));
                         await Task.Delay(Config.intervalSetDevice);
-                        num3 = HidDrive.setkeymap_mus(2, Convert.ToInt32("ffffff", 16), bytes);
-                        Console.WriteLine(string.Format("key_set: {0} {1}", num3, "ffffff"));
-                        if (num3 < 0)
+                        result = HidDrive.setkeymap_mus(2, Convert.ToInt32("ffffff", 16), bytes);
+                        Console.WriteLine(string.Format("key_set: {0} {1}", result, "ffffff"));
+                        if (result < 0)
                         {
                             list.Add("鼠标右键");
                         }
                         await Task.Delay(Config.intervalSetDevice);
-                        num3 = HidDrive.set_switching_hands_mus(0, bytes);
-                        if (num3 < 0)
+                        result = HidDrive.set_switching_hands_mus(0, bytes);
+                        if (result < 0)
                         {
                             list.Add("左右键交换");
                         }
-                        Console.WriteLine(string.Format("set_switching_hands_mus: {0}", num3));
+                        Console.WriteLine(string.Format("set_switching_hands_mus: {0}", result));
                         isdefault = true;
                     }
                     for (int i = 0; i < keys.Length; i++)
@@ -125,30 +125,25 @@ namespace WelleTia.Common
                             {
                                 continue;
                             }
-                            foreach (Macro macro3 in mouseMacro)
+                            foreach (Macro macro in mouseMacro)
                             {
                                 // Each macro whose title matches takes its own slot, and the code
                                 // keeps the last one. If nothing matches, the original 10-prefixed
                                 // code is sent unchanged.
-                                if (macro3.title == Config.Configs.Param[key].title.ToString())
+                                if (macro.title == Config.Configs.Param[key].title.ToString())
                                 {
-                                    string[] array3 = macro3.MacroInfos;
-                                    StringBuilder stringBuilder3 = new StringBuilder();
-                                    foreach (string text2 in macro3.MacroInfos)
+                                    StringBuilder macroCodes = new StringBuilder();
+                                    foreach (string line in macro.MacroInfos)
                                     {
                                         // Each entry is space-separated. Field 1 is the delay with
                                         // an "ms" suffix, field 3 is "↓" for a press, and field 5
                                         // is the key. A malformed entry throws, and that surfaces
                                         // from task.Result.
-                                        array3 = text2.Split(new char[]
-                                        {
-                                            ' '
-                                        });
-                                        string text3 = HidDrive.GetMacroCode(int.Parse(array3[5]), array3[3] == "↓", int.Parse(array3[1].Replace("ms", "")));
-                                        stringBuilder3.Append(text3);
+                                        string[] fields = line.Split(' ');
+                                        macroCodes.Append(HidDrive.GetMacroCode(int.Parse(fields[5]), fields[3] == "↓", int.Parse(fields[1].Replace("ms", ""))));
                                     }
-                                    Console.WriteLine(stringBuilder3.ToString());
-                                    await JsonData.SetMacroToDevice(macroIndex, stringBuilder3.ToString());
+                                    Console.WriteLine(macroCodes.ToString());
+                                    await JsonData.SetMacroToDevice(macroIndex, macroCodes.ToString());
                                     // For example, slot 2 gives "100277", which is sent as
                                     // 0x100277.
                                     code = "10" + macroIndex.ToString().PadLeft(2, '0') + "77";
@@ -161,12 +156,12 @@ namespace WelleTia.Common
                         if (!string.IsNullOrEmpty(code))
                         {
                             Console.WriteLine("send code: " + code);
-                            int num5 = HidDrive.setkeymap_mus(i + 1, Convert.ToInt32(code, 16), bytes);
-                            if (num5 < 0)
+                            int result = HidDrive.setkeymap_mus(i + 1, Convert.ToInt32(code, 16), bytes);
+                            if (result < 0)
                             {
                                 list.Add(Config.Configs.Param[key].title.ToString());
                             }
-                            Console.WriteLine(string.Format("key_set: {0}", num5));
+                            Console.WriteLine(string.Format("key_set: {0}", result));
                             await Task.Delay(Config.intervalSetDevice);
                         }
                     }
