@@ -220,17 +220,15 @@ namespace WelleTia.Common
         /// </summary>
         public static bool IsNumber(string str)
         {
-            bool bo = false;
             for (var i = 0; i < str.Length; i++)
             {
                 // char.IsNumber also accepts non-ASCII Unicode numerals, not only 0-9.
-                bool boo = char.IsNumber(str, i);
-                if (boo)
+                if (char.IsNumber(str, i))
                 {
                     return true;
                 }
             }
-            return bo;
+            return false;
         }
         /// <summary>
         /// 判断字符串中是否包含字母

@@ -16,8 +16,7 @@ namespace WelleTia.Common
             // instance does not see the reloaded macros.
             JsonData.mouseMacro = new ObservableCollection<Macro>();
             // With no stored mousemacro, mouseMacro stays empty rather than null.
-            bool flag = (string)Config.Configs.Param.mousemacro != null;
-            if (flag)
+            if ((string)Config.Configs.Param.mousemacro != null)
             {
                 ObservableCollection<Dictionary<string, object>> observableCollection = JsonConvert.DeserializeObject<ObservableCollection<Dictionary<string, object>>>(Config.Configs.Param.mousemacro.ToString());
                 for (int i = 0; i < observableCollection.Count; i++)
@@ -29,8 +28,7 @@ namespace WelleTia.Common
         }
         private static void Save_MouseMacro(ObservableCollection<Macro> macroInfos)
         {
-            bool flag = JsonData.mouseMacro != null;
-            if (flag)
+            if (JsonData.mouseMacro != null)
             {
                 ObservableCollection<Dictionary<string, object>> observableCollection = new ObservableCollection<Dictionary<string, object>>();
                 foreach (Macro current in macroInfos)
