@@ -812,7 +812,7 @@ namespace WelleTia
                 {
                     case "按键":
                     case "Button":
-                        Common.JsonData.Default_MouseSensity();
+                        Common.JsonData.Default_MouseButton();
                         break;
                     case "性能":
                     case "Performance":

@@ -156,7 +156,7 @@ namespace M800ProDriver.Tests
             Assert.Equal("", JsonData.Set_MouseButton());
             Assert.Equal("", JsonData.Set_Performance());
 
-            JsonData.Default_MouseSensity();
+            JsonData.Default_MouseButton();
             JsonData.Default_Performance();
             Assert.Equal("", JsonData.Set_MouseButton());
             Assert.Equal("", JsonData.Set_Performance());

@@ -6,7 +6,7 @@ namespace WelleTia.Common
         /// Restores the six button slots from their own default title and code. Nothing is saved or
         /// sent to the mouse here.
         /// </summary>
-        public static void Default_MouseSensity()
+        public static void Default_MouseButton()
         {
             // Posted before any field changes.
             CZNotification.Post("UNCHECK", true);
