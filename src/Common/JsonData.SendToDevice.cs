@@ -296,9 +296,6 @@ namespace WelleTia.Common
             }
         }
 
-
-        public static int MyProperty { get; set; }
-
         /// <summary>
         /// 加载互换功能
         /// </summary>
