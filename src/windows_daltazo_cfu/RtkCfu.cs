@@ -137,13 +137,13 @@ namespace windows_daltazo_cfu
         /// </summary>
         /// <param name="zipPath"></param>
         /// <param name="devVer"></param>
-        /// <param name="fieleVer"></param>
+        /// <param name="fileVer"></param>
         /// <returns></returns>
-        public bool CheckMouseUpdate(string zipPath, string devVer, out string fieleVer)
+        public bool CheckMouseUpdate(string zipPath, string devVer, out string fileVer)
         {
             ClearAllInfo();
 
-            fieleVer = "";
+            fileVer = "";
             // Must be set before UnzipFile, which checks the package name for MOUSE or DONGLE from
             // this flag.
             IsDongle = false;
@@ -155,15 +155,15 @@ namespace windows_daltazo_cfu
                 return false;
             }
 
-            fieleVer = file762Ver;
-            bool b1 = IsNewer(file762Ver, devVer);
+            fileVer = file762Ver;
+            bool newer = IsNewer(file762Ver, devVer);
 
             if (unzipFolder != null)
             {
                 // The package is extracted only to read versions, then removed before returning.
                 ClearFolderForCfu(unzipFolder);
             }
-            return b1;
+            return newer;
         }
 
 
@@ -171,13 +171,13 @@ namespace windows_daltazo_cfu
         /// The dongle check compares the 8763 part's version; the mouse check compares the 8762
         /// one.
         /// </summary>
-        public bool CheckDongleUpdate(string zipPath, string devVer, out string fieleVer)
+        public bool CheckDongleUpdate(string zipPath, string devVer, out string fileVer)
         {
          
 
             ClearAllInfo();
 
-            fieleVer = "";
+            fileVer = "";
             IsDongle = true;
             if (!File.Exists(zipPath)) return false;
             int r = UnzipFile(zipPath, out files762, out files763);
@@ -186,14 +186,14 @@ namespace windows_daltazo_cfu
                 infoCallback(STATE_DONE_F, "zip update error");
                 return false;
             }
-            fieleVer = file763Ver;
-            bool b1 = IsNewer(fieleVer, devVer);
+            fileVer = file763Ver;
+            bool newer = IsNewer(fileVer, devVer);
 
             if (unzipFolder != null)
             {
                 ClearFolderForCfu(unzipFolder);
             }
-            return b1;
+            return newer;
         }
 
         /// <summary>
@@ -917,7 +917,7 @@ namespace windows_daltazo_cfu
             DfuApi.HID_DEVICE_CONFIG hidConfig = new DfuApi.HID_DEVICE_CONFIG();
 
 
-            hidConfig.Vid = 0x0bda;
+            hidConfig.Vid = VID;
             hidConfig.Pid = pid;
             hidConfig.UsagePage = 0xff0b;
             hidConfig.UsageTlc = 0x104;
@@ -965,8 +965,8 @@ namespace windows_daltazo_cfu
             DfuApi.HID_DEVICE_CONFIG hidConfig = new DfuApi.HID_DEVICE_CONFIG();
 
 
-            hidConfig.Vid = 0x0bda;
-            hidConfig.Pid = 0xe763;
+            hidConfig.Vid = VID;
+            hidConfig.Pid = PID;
             hidConfig.UsagePage = 0xff07;
             hidConfig.UsageTlc = 0x212;
             hidConfig.ReportNumber = 5;
