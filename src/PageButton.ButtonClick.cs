@@ -34,7 +34,7 @@ namespace WelleTia
                 Button_MouseLeave(button, null);
             }
 
-            string selectkey = ((System.Windows.Controls.TextBlock)(((System.Windows.Controls.Button)sender).Content)).Text;
+            string selectkey = ((TextBlock)button_select.Content).Text;
 
             key_value.Text = selectkey;
             key_value.Tag = button_select.Tag;

@@ -1,5 +1,5 @@
 namespace WelleTia {
-    public partial class PageButton : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector {
+    public partial class PageButton : System.Windows.Controls.Page {
         void Button_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e) {
             // Only the previous selection's highlight is removed; button_select itself stays set
             // until Page_MouseUp or Button_FocusableChanged.

@@ -16,7 +16,7 @@ namespace WelleTia
         private void Page_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Runs only when the page becomes visible; hiding it leaves the flags unchanged.
-            if ((bool)e.NewValue == true)
+            if ((bool)e.NewValue)
             {
                 // An empty macro_id means no macro is assigned.
                 if (Config.Configs.Param.left.macro_id != "")
